@@ -1,0 +1,86 @@
+using System;
+using System.Globalization;
+
+namespace PixGateway.Service
+{
+    class ConvertParamToDateTime
+    {
+        public static string ConvertToString(double prazo)
+        {
+            var now = DateTime.Now;
+
+            return now.AddSeconds(prazo).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz");
+        }
+
+        public static string ConvertCreatedToExpired(string criacao, double expiracao)
+        {
+
+            //Converte para DateTime o campo criacao e soma com o tempo de expiracao.
+            DateTime convertCriacao = DateTime.Parse(criacao);
+
+            return convertCriacao.AddSeconds(expiracao).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz");
+        }
+
+        public static string ConvertToNameFile()
+        {
+
+            var dataConversao = DateTime.Now.ToString();
+
+            var dataString = @"dd/MM/yyyy HH:mm:ss";
+            var dateFormated = @"dd_MM_yyyy";
+
+            DateTime.TryParseExact(dataConversao, dataString, null, DateTimeStyles.None, out DateTime dateConvertida);
+
+            return dateConvertida.ToString(dateFormated);
+        }
+
+        public static string ConvertToDateFormated(string dateNotFormat)
+        {
+
+            DateTime dateOrigem = new DateTime();
+
+            if (dateNotFormat.Length == 26) // ---> "2023-03-07 10:41:42.521177"
+            {
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd HH:mm:ss.ffffff", null);
+            }
+            else if (dateNotFormat.Length == 28)
+            {
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd'T'HH:mm:ss.ffzzz", null);
+            }
+            else if (dateNotFormat.Length == 29)
+            {
+
+                if (char.IsDigit(dateNotFormat[0]))
+                {
+                    dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd'T'HH:mm:ss.fffzzz", null);
+                }
+                else
+                {
+                    dateOrigem = DateTime.ParseExact(dateNotFormat, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture);
+                }
+            }
+            else if (dateNotFormat.Length == 25)
+            {
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd'T'HH:mm:ss.fffzzz", null);
+            }
+            else if (dateNotFormat.Length == 27)
+            {
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture);
+            }
+            else if (dateNotFormat.Length == 19)
+            {
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+            }
+            else
+            {
+                return dateNotFormat;
+            }
+
+            DateTime dataConvertida = Convert.ToDateTime(dateOrigem);
+
+            int horaUTC = UTEIS.UteisForms.RetornaIntUTC();
+            
+            return dataConvertida.AddHours(horaUTC).ToString("dd/MM/yyyy HH:mm:ss"); // "03/04/2023 15:40:10";
+        }
+    }
+}
