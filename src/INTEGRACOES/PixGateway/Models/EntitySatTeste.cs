@@ -38,7 +38,7 @@ public class ProdutoRetorno
     public DateTime DtRev { get; set; }
 }
 
-public class RespostaApi
+public class RetornoAlteradosApi
 {
     [JsonProperty("cabecalho")]
     public CabecalhoResposta Cabecalho { get; set; }

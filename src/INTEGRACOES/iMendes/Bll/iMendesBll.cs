@@ -203,7 +203,7 @@ namespace INTEGRACOES.iMendes.Bll
             {
                 using (SqlConnection cnnect = new ConexaoSql().Open())
                 {
-                    new ProdutoDAO(cnnect).AtualizaStatusEnvioImendes(ean, CodImendes);
+                    new ProdutoDAO(cnnect).AtualizaCodigoImendes(ean, CodImendes);
                 }
             }
             catch (Exception ex)

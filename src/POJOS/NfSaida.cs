@@ -1,0 +1,8 @@
+namespace POJOS
+{
+    public class NfSaida
+    {
+        public string serie { get; set; }
+        public int numero_nota { get; set; }
+    }
+}
