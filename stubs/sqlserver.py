@@ -30,9 +30,10 @@ def agora():
 
 
 def traduz(sql):
-    """T-SQL that the library sends, as SQLite reads it."""
+    """T-SQL that the library sends, as SQLite reads it; a date literal becomes the datetime text the stand-in stores."""
     sql = re.sub(r"(?i)\bwith\s*\(\s*nolock\s*\)|\(\s*nolock\s*\)", " ", sql)
     sql = re.sub(r"(?i)\bisnull\s*\(", "IFNULL(", sql)
+    sql = re.sub(r"'(\d{4}-\d\d-\d\d)'", r"'\1 00:00:00.000'", sql)
     sql = re.sub(r"(?i)\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)\s+primary\s+key", "INTEGER PRIMARY KEY AUTOINCREMENT", sql)
     topo = re.match(r"(?is)^\s*select\s+top\s*\(?\s*(\d+)\s*\)?\s+(.*)$", sql)
     if topo:

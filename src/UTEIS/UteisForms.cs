@@ -9,6 +9,8 @@ namespace UTEIS
 {
     public static class UteisForms
     {
+        private static readonly object travaArquivo = new object();
+
         /// <summary>
         /// Data e hora do servidor de banco de dados
         /// </summary>
@@ -63,16 +65,19 @@ namespace UTEIS
         }
 
         /// <summary>
-        /// Acrescenta uma linha ao arquivo, criando a pasta se preciso
+        /// Acrescenta uma linha ao arquivo, criando a pasta se preciso; as cargas gravam o mesmo log em paralelo
         /// </summary>
         public static void GerarTXT(string arquivo, string linha)
         {
-            string pasta = Path.GetDirectoryName(arquivo);
-            if (!string.IsNullOrEmpty(pasta))
+            lock (travaArquivo)
             {
-                CriarPasta(pasta);
+                string pasta = Path.GetDirectoryName(arquivo);
+                if (!string.IsNullOrEmpty(pasta))
+                {
+                    CriarPasta(pasta);
+                }
+                File.AppendAllText(arquivo, linha + Environment.NewLine);
             }
-            File.AppendAllText(arquivo, linha + Environment.NewLine);
         }
 
         /// <summary>

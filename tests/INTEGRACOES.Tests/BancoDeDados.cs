@@ -96,6 +96,23 @@ namespace INTEGRACOES.Tests
         }
 
         [Fact]
+        public void Promocao_do_dia_para_cada_dia_da_semana()
+        {
+            Banco.Produtos();
+            Banco.Executa("INSERT INTO produto_promocao (produto_id, empresa_id, valor_promocao, data_inicio, data_fim, domingo, segunda, terca, quarta, quinta, sexta, sabado) VALUES " +
+                          "(1, 1, 3.99, '2026-01-01', '2099-12-31', 'S', 'N', 'S', 'N', 'S', 'N', 'S'), (2, 1, 8.99, '2026-01-01', '2099-12-31', 'N', 'S', 'N', 'S', 'N', 'S', 'N')");
+            using (SqlConnection conexao = new ConexaoSql().Open())
+            {
+                foreach (DayOfWeek dia in Enum.GetValues(typeof(DayOfWeek)))
+                {
+                    string diaSemana = new System.Globalization.CultureInfo("pt-BR").DateTimeFormat.GetDayName(dia).Replace("-feira", "").Replace("ç", "c");
+                    Produto produto = new ProdutoDAO(conexao).BuscaProdutosEmPromocoesAtivasNoDia(3, 1, diaSemana).Single();
+                    Assert.Equal((int)dia % 2 == 0 ? 3.99m : 8.99m, produto.valor_venda);
+                }
+            }
+        }
+
+        [Fact]
         public void Comando_recusado_pelo_banco_vira_SqlException()
         {
             using (SqlConnection conexao = new ConexaoSql().Open())
