@@ -3,14 +3,19 @@
 
 Tokens for the keys of dados.json, orders with a PIX copy-and-paste text, query, cancel and
 refund. The sandbox wallet pays by itself some seconds after the order is made, as ShiPay's
-staging does; any other wallet stays pending until cancelled.
+staging does; any other wallet stays pending until cancelled. Each change of an order's status is
+POSTed as {"order_id", "status"} to the order's urlNotification.
 
     python3 stubs/shipay.py address port
 """
 import datetime
+import json
+import os
 import re
+import ssl
+import sys
 import threading
-import time
+import urllib.request
 import uuid
 
 from comum import DADOS, Manipulador, serve
@@ -47,13 +52,27 @@ def agora_utc():
     return datetime.datetime.utcnow().strftime("%Y-%m-%d %H:%M:%S.%f")
 
 
-def atualiza(pedido, consulta):
-    """The sandbox payer pays pending orders after a while; a refund shows as done on the next query."""
-    if (pedido["status"] == "pending" and pedido["wallet"] == CONFIG["carteira_sandbox"]
-            and time.time() - pedido["_criado"] >= CONFIG["paga_apos_segundos"]):
-        pedido.update(status="approved", payment_date=agora_utc(), updated_at=agora_utc(), buyer_info=CONFIG["pagador"])
-    elif consulta and pedido["status"] == "refund_pending":
-        pedido.update(status="refunded", updated_at=agora_utc())
+def notifica(url, corpo):
+    try:
+        contexto = ssl.create_default_context(cafile=os.environ["STUB_CERT"])
+        requisicao = urllib.request.Request(url, json.dumps(corpo).encode("utf-8"), {"Content-Type": "application/json"})
+        urllib.request.urlopen(requisicao, timeout=10, context=contexto).close()
+    except (OSError, ValueError) as erro:
+        sys.stderr.write("notificacao de %s para %s falhou: %s\n" % (corpo["order_id"], url, erro))
+
+
+def muda_status(pedido, status, **campos):
+    """Changes the status and POSTs it to the order's urlNotification, if it has one."""
+    pedido.update(status=status, updated_at=agora_utc(), **campos)
+    if pedido["_notificacao"]:
+        threading.Thread(target=notifica, args=(pedido["_notificacao"], {"order_id": pedido["order_id"], "status": status}), daemon=True).start()
+
+
+def paga(pedido):
+    """The sandbox payer pays, at its time, an order still pending."""
+    with TRAVA:
+        if pedido["status"] == "pending":
+            muda_status(pedido, "approved", payment_date=agora_utc(), buyer_info=CONFIG["pagador"])
 
 
 def publico(pedido, **extra):
@@ -85,7 +104,8 @@ class ShiPay(Manipulador):
             pedido = PEDIDOS.get(rota.group(1))
             if pedido is None:
                 return self.responde(404, {"message": "pedido nao encontrado"})
-            atualiza(pedido, metodo == "GET")
+            if metodo == "GET" and pedido["status"] == "refund_pending":  # a refund shows as done on the next query
+                muda_status(pedido, "refunded")
             if metodo == "GET" and not rota.group(2):
                 return self.responde(200, publico(pedido))
             if metodo == "DELETE" and not rota.group(2):
@@ -113,15 +133,19 @@ class ShiPay(Manipulador):
         pedido = {"order_id": pedido_id, "status": "pending", "created_at": agora_utc(), "updated_at": agora_utc(),
                   "wallet": corpo.get("payer") or "pix", "pix_psp": CONFIG["psp"], "total_order": valor,
                   "external_id": corpo.get("merchantOrderNumber"), "qr_code_text": qr_code_pix(self.headers.get("Host"), pedido_id, valor),
-                  "payment_date": None, "buyer_info": None, "_criado": time.time()}
+                  "payment_date": None, "buyer_info": None, "_notificacao": corpo.get("urlNotification")}
         with TRAVA:
             PEDIDOS[pedido_id] = pedido
+        if pedido["wallet"] == CONFIG["carteira_sandbox"]:
+            pagamento = threading.Timer(CONFIG["paga_apos_segundos"], paga, (pedido,))
+            pagamento.daemon = True
+            pagamento.start()
         self.responde(201, publico(pedido))
 
     def muda(self, pedido, de, para):
         if pedido["status"] != de:
             return self.responde(409, publico(pedido, message="pedido %s nao pode passar a %s" % (pedido["status"], para)))
-        pedido.update(status=para, updated_at=agora_utc())
+        muda_status(pedido, para)
         self.responde(200, publico(pedido))
 
 

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -232,27 +230,29 @@ namespace INTEGRACOES.Tests
         }
 
         [Fact]
-        public async Task Websocket_recebe_notificacao_do_webhook()
+        public async Task Websocket_recebe_a_notificacao_do_pagamento_aprovado()
         {
             WebSocketManager manager = new WebSocketManager("wss://pagamentos.example:9000/");
-            TaskCompletionSource<string> recebido = new TaskCompletionSource<string>();
+            TaskCompletionSource<string> aprovado = new TaskCompletionSource<string>();
+            string uuid = null;
             bool conectou = false;
             manager.OnConnect += (s, e) => conectou = true;
-            manager.OnJson += (s, json) => recebido.TrySetResult((string)((dynamic)json).status);
+            manager.OnJson += (s, json) =>
+            {
+                if ((string)((dynamic)json).status == "approved" && (string)((dynamic)json).order_id == uuid)
+                {
+                    aprovado.TrySetResult(uuid);
+                }
+            };
 
             Assert.True(await manager.ConnectAsync("terminal-7"));
             Assert.True(conectou);
             Assert.True(await manager.SendAsync(new { type = "ping" }));
+            Params @params = NovoPagamento(15.00m);
+            uuid = @params.id;
 
-            using (HttpClient http = new HttpClient())
-            {
-                for (int i = 0; i < 50 && !recebido.Task.IsCompleted; i++)
-                {
-                    await http.PostAsync("https://pagamentos.example:9000/webhooks/", new StringContent("{\"order_id\":\"abc\",\"status\":\"approved\"}", Encoding.UTF8, "application/json"));
-                    await Task.WhenAny(recebido.Task, Task.Delay(200));
-                }
-            }
-            Assert.Equal("approved", await recebido.Task);
+            Assert.Equal("Aprovado", (await PagamentoPixController.AguardaStatus(@params)).status);
+            Assert.Same(aprovado.Task, await Task.WhenAny(aprovado.Task, Task.Delay(10000)));
         }
     }
 }

@@ -206,6 +206,7 @@ namespace PixGateway.Service.RedeShiPay
                     },
                     payer = _Params.wallet,
                     merchantOrderNumber = "pedido-qualquer-123",
+                    urlNotification = _Params.url_webhook,
                     totalAmount = _Params.transaction_amount,
 
                    
