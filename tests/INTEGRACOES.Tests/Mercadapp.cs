@@ -61,7 +61,9 @@ namespace INTEGRACOES.Tests
             Configura();
             string diaDeHoje = new[] { "domingo", "segunda", "terca", "quarta", "quinta", "sexta", "sabado" }[(int)DateTime.Now.DayOfWeek];
             string hoje = DateTime.Today.ToString("yyyy-MM-dd");
-            Banco.Executa("INSERT INTO produto_estoque (produto_id, local_estoque_id, quantidade) VALUES (1, 1, 10), (2, 1, 3.5), (3, 1, 0), (1, 2, 99); " +
+            Banco.Executa("INSERT INTO produto (produto_id, ean_principal, nome_produto, inativo) VALUES (4, '07891000053508', 'CAFE 500G', 'S'); " +
+                          "INSERT INTO produto_custo (produto_id, empresa_id, aliquota_ecf_id, tipo_piscofins_id, valor_venda) VALUES (4, 1, 1, 1, 15); " +
+                          "INSERT INTO produto_estoque (produto_id, local_estoque_id, quantidade) VALUES (1, 1, 10), (2, 1, 3.5), (3, 1, 0), (1, 2, 99); " +
                           "INSERT INTO produto_promocao (produto_id, empresa_id, valor_promocao, data_inicio, data_fim, domingo, segunda, terca, quarta, quinta, sexta, sabado) VALUES " +
                           $"(1, 1, 3.99, '{hoje}', '{hoje}', 'N', 'N', 'N', 'N', 'N', 'N', 'N'), (2, 1, 7.49, '2026-01-01', '2099-12-31', 'S', 'S', 'S', 'S', 'S', 'S', 'S'); " +
                           $"UPDATE produto_promocao SET {diaDeHoje} = 'S' WHERE produto_id = 1; UPDATE produto_promocao SET {diaDeHoje} = 'N' WHERE produto_id = 2");
@@ -74,6 +76,7 @@ namespace INTEGRACOES.Tests
             Assert.Equal(new[] { "07891000100103,4.99,1", "07894900011517,9.50,2", "07896004000855,27.90,3" }, cargas["enviarCSV_Precos"]);
             Assert.Equal(new[] { "07891000100103,LEITE INTEGRAL 1L", "07894900011517,REFRIGERANTE COLA 2L", "07896004000855,ARROZ BRANCO 5KG" }, cargas["enviarCSV_CriacaoDeProdutos"]);
             Assert.Equal(new[] { $"07891000100103,3.99,{hoje},{hoje}" }, cargas["enviarCSV_Ofertas"]);
+            Assert.Equal(new[] { "07891000053508" }, cargas["enviarCSV_produtosInativos"]);
             Assert.Equal(0, Convert.ToInt32(Banco.Valor("SELECT COUNT(*) FROM produto_custo WHERE enviar_mercadapp = 'S'")));
             Assert.Equal(0, Convert.ToInt32(Banco.Valor("SELECT COUNT(*) FROM produto_promocao WHERE enviar_mercadapp = 'S'")));
             Assert.Equal(3, Convert.ToInt32(Banco.Valor("SELECT COUNT(*) FROM produto_estoque_snapshot_mercadapp")));

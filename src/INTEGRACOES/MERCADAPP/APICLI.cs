@@ -33,7 +33,7 @@ namespace MERCADAPP
 
         public async Task<T> SendAsync<T>(HttpRequestMessage request)
         {
-            if (this.AccessToken.expired)
+            if (this.AccessToken.expired && request.RequestUri.OriginalString != "/oauth/token")
             {
                 await this.LoginAsync();
             }

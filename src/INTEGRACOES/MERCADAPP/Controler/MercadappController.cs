@@ -38,7 +38,7 @@ namespace Mercadapp.Controler
 
                 if (_tipo == 3)
                 {
-                    taskList.Add(mercadappController.enviarCSV_produtosInativos(4));
+                    taskList.Add(mercadappController.enviarCSV_produtosInativos(_tipo));
                     taskList.Add(mercadappController.enviarCSV_CriacaoDeProdutos(_tipo));
                 }
                 taskList.Add(mercadappController.enviarCSV_Estoque(_tipo, "N"));

@@ -14,7 +14,7 @@ namespace MERCADAPP
         public string access_token { get; set; }
         public string token_type { get; set; }
         /// <summary>
-        /// Nunca vem da resposta: LoginAsync passa por SendAsync, que chamaria LoginAsync de novo
+        /// Nunca vem da resposta
         /// </summary>
         public bool expired { get; private set; }
 
