@@ -73,7 +73,8 @@ namespace INTEGRACOES.Tests
             Assert.Equal(new[] { "07891000100103", "07894900011517" }, pendentes.Select(p => p.ean_principal).OrderBy(e => e));
             Assert.Equal("T18", pendentes[0].nome_aliquota_ecf);
             Assert.Equal(18m, pendentes[0].icms);
-            Assert.Equal(2, controller.ListaProdutosNaoEnviados(true).Count);
+            Assert.Equal(new[] { "07891000100103" }, controller.ListaProdutosNaoEnviados(true).Cast<AppDashProdutoTributacao>().Select(p => p.ean_principal));
+            Assert.Equal(new[] { "07891000100103", "07894900011517", "07896004000855" }, new iMendesBll().CabecalhoEnvioProdutos(false).Select(p => p.Codigo).OrderBy(c => c));
 
             new iMendesBll().AtualizaStatusEnvio("07894900011517", "S");
             Assert.Single(controller.ListaProdutosPendentes(true));

@@ -161,7 +161,7 @@ namespace INTEGRACOES.iMendes.Bll
 
                     foreach (POJOS.Produto produto in produtos)
                     {
-                        produto.ean_principal = UteisEmpresa.Cnpj;
+                        produto.ean_principal = produto.ean_principal.PadLeft(14, '0');
                         if (!UteisNfe.ValidaEAN(produto.ean_principal.Substring(1, 13)))
                         {
                             produto.ean_principal = "";

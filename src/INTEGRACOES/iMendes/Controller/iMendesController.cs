@@ -6,6 +6,7 @@ using INTEGRACOES.iMendes.Services;
 using UTEIS;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace INTEGRACOES.iMendes.Controller
@@ -223,7 +224,7 @@ namespace INTEGRACOES.iMendes.Controller
             ArrayList cRetorno = null;
             try
             {
-                cRetorno = bll.ListaProdutosEnviados(true);
+                cRetorno = new ArrayList(bll.ListaProdutosEnviados(true).Cast<POJOS.AppDashProdutoTributacao>().Where(p => p.imendes_status != "P").ToList());
             }
             catch (Exception ex)
             {
