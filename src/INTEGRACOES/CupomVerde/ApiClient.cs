@@ -48,18 +48,22 @@ namespace INTEGRACOES.CupomVerde
 
                 var stream = httpWebRequest.GetRequestStream();
                 stream.Write(stringedBytes, 0, stringedBytes.Length);
+                stream.Close();
             }
 
             var httpResponse = httpWebRequest.GetResponse();
             var streamReader = httpResponse.GetResponseStream();
 
-            var json = new StreamReader(streamReader).ReadToEnd();
-            var result = JsonConvert.DeserializeObject<T>(json);
-
-            streamReader.Close();
-            httpResponse.Close();
-
-            return result;
+            try
+            {
+                var json = new StreamReader(streamReader).ReadToEnd();
+                return JsonConvert.DeserializeObject<T>(json);
+            }
+            finally
+            {
+                streamReader.Close();
+                httpResponse.Close();
+            }
         }
 
         public T Post<T>(string endpoint, dynamic body = null)
