@@ -3,7 +3,8 @@
 
 A websocket at / that registers each client by its {"type": "client_id", "data": ...} message,
 and POST /webhooks/ (the notification URL given to ShiPay), relayed as a text message to every
-registered client.
+registered client, in frames of at most 32 bytes (a text frame and its continuations), as a server
+may fragment a message.
 
     python3 stubs/pixgateway.py address port
 """
@@ -19,13 +20,11 @@ CLIENTES = {}
 TRAVA = threading.Lock()
 
 
-def quadro(texto):
+def quadros(texto, tamanho=32):
     dados = texto.encode("utf-8")
-    if len(dados) < 126:
-        return bytes([0x81, len(dados)]) + dados
-    if len(dados) < 65536:
-        return bytes([0x81, 126]) + struct.pack(">H", len(dados)) + dados
-    return bytes([0x81, 127]) + struct.pack(">Q", len(dados)) + dados
+    partes = [dados[i:i + tamanho] for i in range(0, len(dados), tamanho)] or [b""]
+    return b"".join(bytes([(0x80 if n == len(partes) - 1 else 0) | (0x0 if n else 0x1), len(parte)]) + parte
+                    for n, parte in enumerate(partes))
 
 
 class PixGateway(Manipulador):
@@ -39,7 +38,7 @@ class PixGateway(Manipulador):
                 destinos = list(CLIENTES.items())
             for conexao, (_, trava) in destinos:
                 with trava:
-                    conexao.sendall(quadro(texto))
+                    conexao.sendall(quadros(texto))
             return self.responde(200, {"entregue": len(destinos)})
         self.responde(404, {"message": "Not Found"})
 

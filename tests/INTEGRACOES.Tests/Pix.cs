@@ -88,6 +88,12 @@ namespace INTEGRACOES.Tests
             Assert.Equal(response.qr_code, PagamentoPixController.QrCodeAPI);
             string log = AppDomain.CurrentDomain.BaseDirectory + "\\log_PIX\\LogPix_" + UteisForms.DataServidor().ToString("ddMMyyyy") + ".txt";
             Assert.Contains("CriarPagamento()", File.ReadAllText(log));
+
+            ConfigFrenteCaixa.Token_pix = "recusado";
+            @params = PagamentoPixController.preparaCampos();
+            @params.transaction_amount = 3m;
+            Assert.Equal("Pendente", PagamentoPixController.CriarPagamento(@params).GetAwaiter().GetResult().status);
+            Assert.NotEqual("recusado", ConfigFrenteCaixa.Token_pix);
         }
 
         [Fact]
@@ -122,7 +128,7 @@ namespace INTEGRACOES.Tests
             Assert.Equal("Pendente", response.status);
             Assert.Equal("Nao informado", response.date_approved);
             @params.id = "nao-existe";
-            Assert.Equal("Nao informado", PagamentoPixController.VerificarPagamentoPorId(@params).status);
+            Assert.Contains("404", Assert.ThrowsAny<Exception>(() => PagamentoPixController.VerificarPagamentoPorId(@params)).Message);
         }
 
         [Fact]
@@ -235,8 +241,9 @@ namespace INTEGRACOES.Tests
             WebSocketManager manager = new WebSocketManager("wss://pagamentos.example:9000/");
             TaskCompletionSource<string> aprovado = new TaskCompletionSource<string>();
             string uuid = null;
-            bool conectou = false;
+            bool conectou = false, fechou = false;
             manager.OnConnect += (s, e) => conectou = true;
+            manager.OnClose += (s, e) => fechou = true;
             manager.OnJson += (s, json) =>
             {
                 if ((string)((dynamic)json).status == "approved" && (string)((dynamic)json).order_id == uuid)
@@ -250,9 +257,15 @@ namespace INTEGRACOES.Tests
             Assert.True(await manager.SendAsync(new { type = "ping" }));
             Params @params = NovoPagamento(15.00m);
             uuid = @params.id;
+            Task<string> lida = manager.ReadString();
 
             Assert.Equal("Aprovado", (await PagamentoPixController.AguardaStatus(@params)).status);
             Assert.Same(aprovado.Task, await Task.WhenAny(aprovado.Task, Task.Delay(10000)));
+            Assert.Contains("\"status\"", await lida);
+
+            manager.Socket.Abort();
+            await Task.Delay(1000);
+            Assert.True(fechou);
         }
     }
 }

@@ -44,11 +44,13 @@ namespace INTEGRACOES.Tests
         public void ConvertToDateFormated_conhece_cada_formato()
         {
             Assert.Equal(Local(new DateTime(2023, 3, 7, 10, 41, 42)), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07 10:41:42.521177"));
+            Assert.Equal(Local(new DateTime(2023, 3, 7, 10, 41, 42)), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07 10:41:42.5211770"));
             Assert.Equal(Local(new DateTime(2023, 3, 7, 10, 41, 42)), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07T10:41:42"));
             Assert.Equal(Local(new DateTime(2023, 3, 7, 10, 41, 42)), ConvertParamToDateTime.ConvertToDateFormated("Tue, 07 Mar 2023 10:41:42 GMT"));
             DateTime comFuso = DateTimeOffset.Parse("2023-03-07T10:41:42-03:00", CultureInfo.InvariantCulture).LocalDateTime;
             Assert.Equal(Local(comFuso), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07T10:41:42.521-03:00"));
             Assert.Equal(Local(comFuso), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07T10:41:42.52-03:00"));
+            Assert.Equal(Local(comFuso), ConvertParamToDateTime.ConvertToDateFormated("2023-03-07T10:41:42-03:00"));
             Assert.Equal("amanha", ConvertParamToDateTime.ConvertToDateFormated("amanha"));
         }
 

@@ -88,7 +88,22 @@ namespace PixGateway.Manager.WebSocket
             while (Connected)
             {
                 byte[] buffer = new byte[MB100];
-                WebSocketReceiveResult result = await Socket.ReceiveAsync(new ArraySegment<byte>(buffer), default(System.Threading.CancellationToken));
+                int recebidos = 0;
+                WebSocketReceiveResult result;
+                try
+                {
+                    do
+                    {
+                        result = await Socket.ReceiveAsync(new ArraySegment<byte>(buffer, recebidos, buffer.Length - recebidos), default(System.Threading.CancellationToken));
+                        recebidos += result.Count;
+                    }
+                    while (!result.EndOfMessage);
+                }
+                catch
+                {
+                    OnClose?.Invoke(this, null);
+                    return;
+                }
 
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
@@ -97,11 +112,13 @@ namespace PixGateway.Manager.WebSocket
                 }
 
 
-                string finalString = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                string finalString = Encoding.UTF8.GetString(buffer, 0, recebidos);
                 OnMessage?.Invoke(this, finalString);
 
             }
 
+            if (Socket.State == WebSocketState.Closed || Socket.State == WebSocketState.Aborted)
+                return;
 
             while (!Connected)
                 await Task.Delay(1000);
@@ -152,11 +169,15 @@ namespace PixGateway.Manager.WebSocket
             if (!Connected)
                 return string.Empty;
 
-            byte[] buffer = new byte[MB100];
-
-            WebSocketReceiveResult result = await Socket.ReceiveAsync(new ArraySegment<byte>(buffer), default);
-
-            return Encoding.UTF8.GetString(buffer, 0, result.Count);
+            TaskCompletionSource<string> mensagem = new TaskCompletionSource<string>();
+            EventHandler<string> recebe = (sender, texto) => mensagem.TrySetResult(texto);
+            EventHandler fecha = (sender, e) => mensagem.TrySetResult(string.Empty);
+            OnMessage += recebe;
+            OnClose += fecha;
+            string retorno = await mensagem.Task;
+            OnMessage -= recebe;
+            OnClose -= fecha;
+            return retorno;
         }
 
         public async Task<bool> SendAsync(string str)

@@ -24,12 +24,12 @@ namespace PixGateway.Service
         public static string ConvertToNameFile()
         {
 
-            var dataConversao = DateTime.Now.ToString();
+            var dataConversao = DateTime.Now.ToString(@"dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
             var dataString = @"dd/MM/yyyy HH:mm:ss";
             var dateFormated = @"dd_MM_yyyy";
 
-            DateTime.TryParseExact(dataConversao, dataString, null, DateTimeStyles.None, out DateTime dateConvertida);
+            DateTime.TryParseExact(dataConversao, dataString, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateConvertida);
 
             return dateConvertida.ToString(dateFormated);
         }
@@ -61,11 +61,11 @@ namespace PixGateway.Service
             }
             else if (dateNotFormat.Length == 25)
             {
-                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd'T'HH:mm:ss.fffzzz", null);
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd'T'HH:mm:sszzz", null);
             }
             else if (dateNotFormat.Length == 27)
             {
-                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture);
+                dateOrigem = DateTime.ParseExact(dateNotFormat, "yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture);
             }
             else if (dateNotFormat.Length == 19)
             {

@@ -50,6 +50,7 @@ namespace PixGateway.Service.RedeShiPay
             catch (Exception ex)
             {
                 Console.WriteLine("Ocorreu um erro durante a requisição: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -143,7 +144,7 @@ namespace PixGateway.Service.RedeShiPay
                             amount = _Params.transaction_amount,
                         },
                     },
-                    payer = "shipay-pagador",
+                    payer = _Params.wallet,
                     merchantOrderNumber = "pedido-qualquer-123",
                     totalAmount = _Params.transaction_amount,
 
@@ -294,6 +295,10 @@ namespace PixGateway.Service.RedeShiPay
             {
                 throw ex;
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
 
             return pagamento;
         }
@@ -334,6 +339,10 @@ namespace PixGateway.Service.RedeShiPay
                     pagamento.statusCode = response.StatusCode.ToString();
                     pagamento.statusRequest = response.ReasonPhrase;
                 }
+                else
+                {
+                    throw new Exception($"{(int)response.StatusCode} - {response.ReasonPhrase}");
+                }
             }
             catch (WebException ex)
             {
@@ -356,6 +365,10 @@ namespace PixGateway.Service.RedeShiPay
             {
 
                 throw new Exception("Ocorreu um erro ao dividir " + ex.Message, ex);
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
 
             return pagamento;
@@ -409,6 +422,7 @@ namespace PixGateway.Service.RedeShiPay
             catch (Exception ex)
             {
                 Console.WriteLine("Ocorreu um erro durante a requisição: " + ex.Message);
+                throw;
             }
             finally
             {

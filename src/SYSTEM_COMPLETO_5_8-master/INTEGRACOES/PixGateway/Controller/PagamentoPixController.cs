@@ -124,7 +124,9 @@ namespace PixGateway.Controller
                         try
                         {
                             UteisForms.ArquivoLog(LogPIX, $@"[PagamentoPixController] - CriarPagamento() --<Nova Tentativa>-- Gerando Novo Token");
+                            ConfigFrenteCaixa.Token_pix_expiration = DateTime.MinValue;
                             geraTokenPix();
+                            @params.token = ConfigFrenteCaixa.Token_pix;
 
                             response = ConvertToResponse.RedeToResponse(await pagamentoServiceRede.PostPagamento(@params));
                             QrCodeAPI = response.qr_code == null ? "" : response.qr_code;
@@ -135,7 +137,7 @@ namespace PixGateway.Controller
                             throw;
                         }
                     }
-                    throw;
+                    else throw;
                 }
                 PrintFileService.PrintLog(new LogParams() { integradora = @params.integradora, status_code = response.status_code,
                     status_request = response.status_request, mensagem = response.message, error = response.error, response = response });
@@ -378,7 +380,7 @@ namespace PixGateway.Controller
             {
                 Console.WriteLine("\n***ERRO***\n");
                 MensagemAPI = "Parametros não configurados!";
-                @params.campos_validados = true;
+                @params.campos_validados = false;
             }
             return @params;
         }
@@ -572,6 +574,7 @@ namespace PixGateway.Controller
                             AtualizaDataStatusPix(item.transacao_uuid, ConfigFrenteCaixa.IdTerminal);
                             UteisForms.ArquivoLog(LogPIX, $@"[PagamentoPixController] - Finaliza PIX() -- Atualiza Status Transacao Local = F");
                             getNumeroSerieNota();
+                            MensagemCupom = "";
                             ImprimirComprovantePix();
                         }
                         else if (confirma == 2)
@@ -760,6 +763,7 @@ namespace PixGateway.Controller
                                         if (MessageBox.Show($@"Existe uma transação PIX aprovada.{"\n"}Valor: R${item.valor}{"\n"}Deseja cancelar a transação PIX?",
                                             "Atenção", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                                         {
+                                            tentaEstorno:
                                             try
                                             {
                                                 UteisForms.ArquivoLog(LogPIX, $@"[PagamentoPixController] - verificaLocalmenteTransacaoPix() - UUIDTransacaoPIX = " + item.transacao_uuid + " - Status = " + item.status_transacao_local +
@@ -800,7 +804,7 @@ namespace PixGateway.Controller
                                                 if (MessageBox.Show("Ocorreu um erro ao cancelar transação aprovada. \n\n" + ex.Message + " \n\nDeseja tentar novamente?", "ERRO", MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)
                                                 {
                                                     UteisForms.ArquivoLog(LogPIX, $@"[PagamentoPixController] - verificaLocalmenteTransacaoPix() --<ERRO|Tentar == {trataErro}>-- Ex: {ex.Message}");
-                                                    trataErro = true; continue;
+                                                    trataErro = true; goto tentaEstorno;
                                                 }
                                                 else
                                                 {
