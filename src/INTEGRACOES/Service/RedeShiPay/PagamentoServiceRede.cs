@@ -31,7 +31,7 @@ namespace PixGateway.Service.RedeShiPay
                 var content = new StringContent(JsonConvert.SerializeObject(access_data), Encoding.UTF8, "application/json");
 
 
-                var task = httpClient.PostAsync(url: $"https://{_Params.url_base}/pdvauth", content: content);
+                var task = httpClient.PostAsync(requestUri: $"https://{_Params.url_base}/pdvauth", content: content);
                 task.Wait();
                 HttpResponseMessage response = task.Result;
 
@@ -82,7 +82,7 @@ namespace PixGateway.Service.RedeShiPay
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.tokenBasic);
 
 
-                HttpResponseMessage response = await httpClient.PostAsync(url: $"https://{_Params.url_base}/refresh-token", content: httpContent);
+                HttpResponseMessage response = await httpClient.PostAsync(requestUri: $"https://{_Params.url_base}/refresh-token", content: httpContent);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -153,7 +153,7 @@ namespace PixGateway.Service.RedeShiPay
 
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.token);
 
-                HttpResponseMessage response = await httpClient.PostAsync(url: $"https://{_Params.url_base}/orderv", content: httpContent);
+                HttpResponseMessage response = await httpClient.PostAsync(requestUri: $"https://{_Params.url_base}/orderv", content: httpContent);
                 if (response.IsSuccessStatusCode)
                 {
                     pagamento = JsonConvert.DeserializeObject<PagamentoRede>(response.Content.ReadAsStringAsync().Result);
@@ -218,7 +218,7 @@ namespace PixGateway.Service.RedeShiPay
 
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.token);
 
-                var httpMessage = httpClient.PostAsync(url: $"https://{_Params.url_base}/order", content: httpContent);
+                var httpMessage = httpClient.PostAsync(requestUri: $"https://{_Params.url_base}/order", content: httpContent);
                 httpMessage.Wait();
                 var response = httpMessage.Result;
 
@@ -261,7 +261,7 @@ namespace PixGateway.Service.RedeShiPay
 
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.token);
 
-                HttpResponseMessage response = await httpClient.GetAsync(url: $"https://{_Params.url_base}/order/{_Params.id}");
+                HttpResponseMessage response = await httpClient.GetAsync(requestUri: $"https://{_Params.url_base}/order/{_Params.id}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -318,7 +318,7 @@ namespace PixGateway.Service.RedeShiPay
 
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.token);
 
-                var task = httpClient.GetAsync(url: $"https://{_Params.url_base}/order/{_Params.id}");
+                var task = httpClient.GetAsync(requestUri: $"https://{_Params.url_base}/order/{_Params.id}");
                 task.Wait();
 
                 HttpResponseMessage response = task.Result;
@@ -386,7 +386,7 @@ namespace PixGateway.Service.RedeShiPay
 
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _Params.token);
 
-                HttpResponseMessage response = await httpClient.DeleteAsync(url: $"https://{_Params.url_base}/order/{_Params.id}");
+                HttpResponseMessage response = await httpClient.DeleteAsync(requestUri: $"https://{_Params.url_base}/order/{_Params.id}");
 
                 if (response.IsSuccessStatusCode)
                 {
