@@ -125,7 +125,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_set_no_longer_sold.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -138,7 +138,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_create_products.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -153,7 +153,7 @@ namespace Mercadapp
             
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -166,7 +166,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_offer_schedule.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -180,7 +180,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_price.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -194,7 +194,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_price.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -207,7 +207,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_stock.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -220,7 +220,7 @@ namespace Mercadapp
             MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_stock.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = (MultipartFormDataContent)MultipartFormDataContent
+                Content = MultipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }

@@ -298,7 +298,7 @@ namespace Mercadapp.Controler
 
                         foreach (Mercadapp_csv_stock produto in produtos)
                         {
-                            string linha = $"{produto.ean_principal},{((ProdutoEstoque)produto).Quantidade.ToString("0.0000", CultureInfo.InvariantCulture)}";
+                            string linha = $"{produto.ean_principal},{produto.Quantidade.ToString("0.0000", CultureInfo.InvariantCulture)}";
                             UteisForms.GerarTXT(path, linha);
                         }
                     }

@@ -73,7 +73,7 @@ namespace PixGateway.Controller
                         if (token != "")
                         {
                             ConfigFrenteCaixa.Token_pix = token;
-                            ConfigFrenteCaixa.Token_pix_expiration = DateTime.Now.AddHours(Convert.ToDouble(3.5));
+                            ConfigFrenteCaixa.Token_pix_expiration = DateTime.Now.AddHours(3.5);
                             UteisForms.ArquivoLog(LogPIX, $@"[PagamentoPicController] - geraTokenPix() --<TOKEN GERADO COM SUCESSO>--");
                             return true;
                         }

@@ -76,11 +76,9 @@ namespace PixGateway.Service
                 return dateNotFormat;
             }
 
-            DateTime dataConvertida = Convert.ToDateTime(dateOrigem);
-
             int horaUTC = UTEIS.UteisForms.RetornaIntUTC();
             
-            return dataConvertida.AddHours(horaUTC).ToString("dd/MM/yyyy HH:mm:ss"); // "03/04/2023 15:40:10";
+            return dateOrigem.AddHours(horaUTC).ToString("dd/MM/yyyy HH:mm:ss"); // "03/04/2023 15:40:10";
         }
     }
 }
