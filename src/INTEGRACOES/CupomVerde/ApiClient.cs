@@ -52,16 +52,16 @@ namespace INTEGRACOES.CupomVerde
             }
 
             var httpResponse = httpWebRequest.GetResponse();
-            var streamReader = httpResponse.GetResponseStream();
+            var responseStream = httpResponse.GetResponseStream();
 
             try
             {
-                var json = new StreamReader(streamReader).ReadToEnd();
+                var json = new StreamReader(responseStream).ReadToEnd();
                 return JsonConvert.DeserializeObject<T>(json);
             }
             finally
             {
-                streamReader.Close();
+                responseStream.Close();
                 httpResponse.Close();
             }
         }

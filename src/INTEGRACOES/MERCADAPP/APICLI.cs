@@ -119,26 +119,26 @@ namespace Mercadapp
         public Task<MercadappApiBatchesResponse> CsvProductsInativos(string filePath)
         {
             
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_set_no_longer_sold"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_set_no_longer_sold.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_set_no_longer_sold"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_set_no_longer_sold.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
 
         public Task<MercadappApiBatchesResponse> CsvCreateProducts(string filePath)
         {            
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_create_products"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_create_products.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_create_products"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_create_products.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -146,27 +146,27 @@ namespace Mercadapp
         public Task<MercadappApiBatchesResponse> CsvOfferSchedule(string filePath)
         {
             
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_offer_schedule"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_offer_schedule.csv");
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_offer_schedule"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_offer_schedule.csv");
             
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
 
         public Task<MercadappApiBatchesResponse> CsvMscOfferSchedule(string filePath)
         {            
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_msc_offer_schedule"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_offer_schedule.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_msc_offer_schedule"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_msc_offer_schedule.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -174,13 +174,13 @@ namespace Mercadapp
         public Task<MercadappApiBatchesResponse> CsvPrice(string filePath)
         {
             
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_price"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_price.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_price"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_price.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
@@ -188,39 +188,39 @@ namespace Mercadapp
         public Task<MercadappApiBatchesResponse> CsvMscPrice(string filePath)
         {
             
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_msc_price"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_price.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_msc_price"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_msc_price.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
 
         public Task<MercadappApiBatchesResponse> CsvStock(string filePath)
         {
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));                                    
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_stock"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_stock.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));                                    
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_stock"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_stock.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }
 
         public Task<MercadappApiBatchesResponse> CsvMscStock(string filePath)
         {            
-            var ByteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
-            var MultipartFormDataContent = new MultipartFormDataContent();
-            MultipartFormDataContent.Add(new StringContent("csv_msc_stock"), "batch[kind]");
-            MultipartFormDataContent.Add(ByteArrayContent, "batch[attachment]", "csv_msc_stock.csv");            
+            var byteArrayContent = new ByteArrayContent(System.IO.File.ReadAllBytes(filePath));
+            var multipartFormDataContent = new MultipartFormDataContent();
+            multipartFormDataContent.Add(new StringContent("csv_msc_stock"), "batch[kind]");
+            multipartFormDataContent.Add(byteArrayContent, "batch[attachment]", "csv_msc_stock.csv");            
             var request = new HttpRequestMessage(HttpMethod.Post, "/apicli/v2/batches")
             {
-                Content = MultipartFormDataContent
+                Content = multipartFormDataContent
             };
             return this.client.SendAsync<MercadappApiBatchesResponse>(request);
         }

@@ -339,7 +339,7 @@ namespace Mercadapp.Controler
             }
         }
 
-        public async Task enviarCSV_Ofertas(int _int)
+        public async Task enviarCSV_Ofertas(int _tipo)
         {
             try
             {
@@ -361,7 +361,7 @@ namespace Mercadapp.Controler
 
                 using (SqlConnection conexao = new ConexaoSql().Open())
                 {
-                    List<Produto> produtos = new ProdutoDAO(conexao).BuscaProdutosEmPromocoesAtivasNoDia(_int, UteisEmpresa.IdEmpresa, diaSemana);
+                    List<Produto> produtos = new ProdutoDAO(conexao).BuscaProdutosEmPromocoesAtivasNoDia(_tipo, UteisEmpresa.IdEmpresa, diaSemana);
 
                     UteisForms.ApagaArquivo(path);
 

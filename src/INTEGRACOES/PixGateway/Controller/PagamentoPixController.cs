@@ -510,14 +510,14 @@ namespace PixGateway.Controller
             {
                 using (SqlConnection Conexao = new ConexaoSql().Open())
                 {
-                    TransacaoPixDAO NfRmDAO = new TransacaoPixDAO(Conexao);
+                    TransacaoPixDAO transacaoPixDAO = new TransacaoPixDAO(Conexao);
                     TransacaoPix transacaoPix = new TransacaoPix();
                     
                     transacaoPix.status_transacao_local = StatusTransacao;
                     transacaoPix.transacao_uuid = UuidTransacaoPix;
                     transacaoPix.terminal_id = IdTerminal;
 
-                    NfRmDAO.AtualizarStatus(1, transacaoPix);
+                    transacaoPixDAO.AtualizarStatus(1, transacaoPix);
                 }
             }
             catch (Exception ex)
@@ -533,14 +533,14 @@ namespace PixGateway.Controller
             {
                 using (SqlConnection Conexao = new ConexaoSql().Open())
                 {
-                    TransacaoPixDAO NfRmDAO = new TransacaoPixDAO(Conexao);
+                    TransacaoPixDAO transacaoPixDAO = new TransacaoPixDAO(Conexao);
                     TransacaoPix transacaoPix = new TransacaoPix();
 
                     transacaoPix.nf_saida_id = response_tran_pix.nf_saida_id;
                     transacaoPix.transacao_uuid = UuidTransacaoPix;
                     transacaoPix.terminal_id = IdTerminal;
 
-                    NfRmDAO.AtualizarStatus(3, transacaoPix);
+                    transacaoPixDAO.AtualizarStatus(3, transacaoPix);
                 }
             }
             catch (Exception ex)
@@ -611,7 +611,7 @@ namespace PixGateway.Controller
                 {
                     Response retornoQrCodeRede = new Response();
                     retornoQrCodeRede = consultaPagamento(UuidTransacaoPix);
-                    TransacaoPixDAO transa = new TransacaoPixDAO(Conexao);
+                    TransacaoPixDAO transacaoPixDAO = new TransacaoPixDAO(Conexao);
                     TransacaoPix item = new TransacaoPix();
 
                     item.data_aprovacao = (retornoQrCodeRede.date_approved != "Nao informado") ? DateTime.Parse(retornoQrCodeRede.date_approved) : DateTime.Parse(retornoQrCodeRede.date_last_updated);
@@ -619,7 +619,7 @@ namespace PixGateway.Controller
                     item.transacao_uuid = UuidTransacaoPix;
                     item.terminal_id = IdTerminal;
 
-                    transa.AtualizarStatus(2, item);
+                    transacaoPixDAO.AtualizarStatus(2, item);
                 }
             }
             catch (Exception ex)
