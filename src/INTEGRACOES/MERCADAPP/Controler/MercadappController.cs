@@ -98,8 +98,6 @@ namespace Mercadapp.Controler
                 using (SqlConnection conexao = new ConexaoSql().Open())
                 {
                     ConfiguracaoSistemaDAO configDAO = new ConfiguracaoSistemaDAO(conexao);
-                    ConfiguracaoSistema config = new ConfiguracaoSistema();
-
                     ConfiguracaoSistema.ultima_carga_semanal_mercadapp = configDAO.LocalizarRegistro("ultima_carga_semanal_mercadapp", UteisEmpresa.IdEmpresa).ValorParametro;
                 }
             }
@@ -306,7 +304,6 @@ namespace Mercadapp.Controler
                     if (produtos.Count > 0)
                     {
                         MercadappApiBatchesResponse rs = await mercadapp.stock.CsvStock(path);
-                        var mercadappApiBatchesResponse = Newtonsoft.Json.JsonConvert.SerializeObject(rs);
 
                         if (rs.success == false)
                         {
@@ -435,8 +432,6 @@ namespace Mercadapp.Controler
                         order.delivery_type = order.delivery_type.ToUpperInvariant();
 
                         mercadappApiPostOrdersResponseList.Add(order);
-
-                        var resultado = Newtonsoft.Json.JsonConvert.SerializeObject(order);
                     }
                 }
 
@@ -458,8 +453,6 @@ namespace Mercadapp.Controler
             {
                 Stopwatch stopWatch = new Stopwatch();
                 stopWatch.Start();
-
-                MercadappApiPostOrdersResponse mercadappApiPostOrdersResponse = new MercadappApiPostOrdersResponse();
 
                 MercadappClient mercadapp = new MercadappClient(ConfiguracaoSistema.client_id_mercadapp,
                                                         ConfiguracaoSistema.user_name_mercadapp,

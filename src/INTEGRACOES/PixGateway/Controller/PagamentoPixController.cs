@@ -62,7 +62,6 @@ namespace PixGateway.Controller
                 if (ConfigFrenteCaixa.Token_pix_expiration < DateTime.Now)
                 {
                     Params @params = new Params();
-                    Response retornoQrRede = new Response();
                     string token = "";
 
                     @params = preparaCampos();
@@ -340,7 +339,6 @@ namespace PixGateway.Controller
         public static Params preparaCampos()
         {
             Params @params = new Params();
-            Response retornoQrRede = new Response();
 
             Payer payer = new Payer()
             {
@@ -632,7 +630,6 @@ namespace PixGateway.Controller
         public static void EstornaPagamento(string UuidTransacaoPix)
         {
             Params @params = new Params();
-            Response retornoQrRede = new Response();
             @params = preparaCampos();
             @params.id = UuidTransacaoPix;
             EstornarPagamentoPorId(@params);
@@ -641,7 +638,6 @@ namespace PixGateway.Controller
         public static void CancelaPagamento(string UuidTransacaoPix)
         {
             Params @params = new Params();
-            Response retornoQrRede = new Response();
             @params = preparaCampos();
             @params.id = UuidTransacaoPix;
             CancelarPagamentoPorId(@params);
@@ -650,7 +646,6 @@ namespace PixGateway.Controller
         public static Response consultaPagamento(string UuidTransacaoPix)
         {
             Params @params = new Params();
-            Response retornoQrRede = new Response();
             @params = preparaCampos();
             @params.id = UuidTransacaoPix;
             return VerificarPagamentoPorId(@params);

@@ -162,10 +162,7 @@ namespace PixGateway.Service.RedeShiPay
                 }
                 else
                 {
-                    int StatusCode = (int)response.StatusCode;
-                    string Request = response.ReasonPhrase;
-
-                    throw new Exception($"{StatusCode} - {Request}");
+                    throw new Exception($"{(int)response.StatusCode} - {response.ReasonPhrase}");
                 }
             }
             catch (Exception ex)
@@ -230,10 +227,7 @@ namespace PixGateway.Service.RedeShiPay
                 }
                 else
                 {
-                    int StatusCode = (int)response.StatusCode;
-                    string Request = response.ReasonPhrase;
-
-                    throw new Exception($"{StatusCode} - {Request}");
+                    throw new Exception($"{(int)response.StatusCode} - {response.ReasonPhrase}");
                 }
             }
             catch (Exception ex)
@@ -272,10 +266,7 @@ namespace PixGateway.Service.RedeShiPay
                 }
                 else
                 {
-                    int StatusCode = (int)response.StatusCode;
-                    string Request = response.ReasonPhrase;
-
-                    throw new Exception($"{StatusCode} - {Request}");
+                    throw new Exception($"{(int)response.StatusCode} - {response.ReasonPhrase}");
 
                 }
             }
